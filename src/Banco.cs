@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Util;
 using System.Data.Sql;
-using Rut;
 namespace Banco
 {
     /*
@@ -191,7 +190,7 @@ namespace Banco
                 // On any failure the connection is reset before a generic error is raised, so no
                 // half-configured connection is left behind.
                 S_ConexionBD.Desconectar();
-                throw new Util.S_Excepcion();
+                throw new S_Excepcion();
             }
         }
         

@@ -15,11 +15,16 @@ namespace Banco
 		/// </summary>
 		public ArrayList Consultas_1_Dimension(string consulta)
 		{
+			return Consultas_1_Dimension(null, consulta);
+		}
+
+		public ArrayList Consultas_1_Dimension(SqlConnection conexion, string consulta)
+		{
 			var arr = new ArrayList();
 			con = null;
 			try
 			{
-				con = S_ConexionBD.getConexion();
+				con = conexion ?? S_ConexionBD.getConexion();
 				con.Open();
 				var cmd = new SqlCommand(consulta, con);
 				SqlDataReader dr = cmd.ExecuteReader();
@@ -106,13 +111,19 @@ namespace Banco
 			return buscar;
 		}
 
-		public DataSet Consultas_2_Dimensiones_DS(string consulta, string tabla)
+		public DataTable Consultas_2_Dimensiones_DT(SqlConnection conexion, string consulta)
+		{
+			DataSet ds = Consultas_2_Dimensiones_DS(consulta, "tabla", conexion);
+			return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
+		}
+
+		public DataSet Consultas_2_Dimensiones_DS(string consulta, string tabla, SqlConnection conexion = null)
 		{
 			// On error this DataSet is still returned, not null, possibly empty.
 			var buscar = new DataSet();
 			try
 			{
-				con = S_ConexionBD.getConexion();
+				con = conexion ?? S_ConexionBD.getConexion();
 				var da = new SqlDataAdapter(consulta, con);
 				da.Fill(buscar, tabla.ToString());
 			}
