@@ -117,12 +117,13 @@ namespace Banco.Tests
     public static class Datos
     {
         public static readonly string Banco = "Banco " + Ayuda.Id, RazonSocial = "Empresa " + Ayuda.Id, Clasificacion = "Clase " + Ayuda.Id;
-        private static bool creados;
+        private static readonly Dictionary<string, Obj_Cuenta> cuentas = new Dictionary<string, Obj_Cuenta>();
 
         public static Obj_Cuenta Cuenta(string letra)
         {
             Ayuda.Conectar();
-            if (!creados)
+            if (cuentas.ContainsKey(letra)) return cuentas[letra];
+            if (cuentas.Count == 0)
             {
                 Obj_Banco banco = new Obj_Banco();
                 banco.Cod_Banco = Ayuda.Id;
@@ -141,7 +142,6 @@ namespace Banco.Tests
                 Obj_Movimiento clase = new Obj_Movimiento();
                 clase.Clasificacion = Clasificacion;
                 new BD_Movimiento().setClasificacion(clase, "agregar");
-                creados = true;
             }
             Obj_Cuenta cuenta = new Obj_Cuenta();
             cuenta.Numero_Cuenta = letra + "-" + Ayuda.Id;
@@ -152,7 +152,7 @@ namespace Banco.Tests
             Obj_RazonSocial r = new Obj_RazonSocial();
             r.Nombre = RazonSocial;
             new BD_Cuenta().setCuenta(cuenta, b, r);
-            return cuenta;
+            return cuentas[letra] = cuenta;
         }
 
         /// <summary>Enters a movement as the movement screen does, with option "agregar".</summary>
