@@ -25,7 +25,7 @@ namespace Banco
         private void InitializeComponent()
         {
             Text = "Cambiar movimiento " + movimiento.NumeroDocumento;
-            ClientSize = new Size(560, 45);
+            ClientSize = new Size(620, 45);
             txtCuenta = new TextBox { Text = cuenta.Numero_Cuenta, Width = 120 };
             txtDocumento = new TextBox { Text = movimiento.NumeroDocumento, Width = 100 };
             dtpFecha = new DateTimePicker { Format = DateTimePickerFormat.Short, Width = 110, Value = movimiento.FechaDocumento };

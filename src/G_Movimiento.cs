@@ -35,7 +35,7 @@ namespace Banco
         private void InitializeComponent()
         {
             Text = "Movimiento - " + cuenta.Nombre_Fantasia;
-            ClientSize = new Size(560, 150);
+            ClientSize = new Size(680, 150);
             txtDocumento = new TextBox { Width = 100 };
             dtpFecha = new DateTimePicker { Format = DateTimePickerFormat.Short, Width = 110 };
             cmbTipo = new ComboBox { Width = 110 };
