@@ -55,11 +55,7 @@ namespace Banco {
 
         public Object Nominativo {
             get { return nominativo; }
-            set {
-                String texto = (String)value;
-                if (texto.Length > 100) throw new S_Excepcion("E", "El nominativo no puede tener más de 100 carácteres");
-                nominativo = texto.Equals("") ? DBNull.Value : (Object)texto;
-            }
+            set { nominativo = Texto((String)value, 100, "El nominativo no puede tener más de 100 carácteres"); }
         }
 
         /// <summary>
@@ -114,11 +110,7 @@ namespace Banco {
 
         public Object Observacion {
             get { return observacion; }
-            set {
-                String texto = (String)value;
-                if (texto.Length > 200) throw new S_Excepcion("E", "La observación no puede tener más de 200 carácteres");
-                observacion = texto.Equals("") ? DBNull.Value : (Object)texto;
-            }
+            set { observacion = Texto((String)value, 200, "La observación no puede tener más de 200 carácteres"); }
         }
 
         public Object Cartola {
@@ -132,6 +124,12 @@ namespace Banco {
         public Boolean Nulo {
             get { return nulo; }
             set { nulo = value; }
+        }
+
+        // An empty text is no value; otherwise at most largo characters.
+        private static Object Texto(String texto, int largo, String mensaje) {
+            if (texto.Length > largo) throw new S_Excepcion("E", mensaje);
+            return texto.Equals("") ? DBNull.Value : (Object)texto;
         }
 
         // An empty text is no value; otherwise a whole number from 0 up.
