@@ -22,7 +22,7 @@ namespace Banco
         private void InitializeComponent()
         {
             Text = "Bancos";
-            ClientSize = new Size(700, 420);
+            ClientSize = new Size(780, 420);
             txtCodigo = new TextBox { Width = 60 };
             txtNombre = new TextBox { Width = 180 };
             txtWeb = new TextBox { Width = 180 };

@@ -26,7 +26,7 @@ namespace Banco
         private void InitializeComponent()
         {
             Text = "Cuentas";
-            ClientSize = new Size(900, 420);
+            ClientSize = new Size(1000, 420);
             txtNumero = new TextBox { Width = 110 };
             txtNombreFantasia = new TextBox { Width = 140 };
             cmbBanco = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 };

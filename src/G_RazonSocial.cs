@@ -23,7 +23,7 @@ namespace Banco
         private void InitializeComponent()
         {
             Text = "Razones Sociales";
-            ClientSize = new Size(900, 420);
+            ClientSize = new Size(920, 420);
             txtCodigo = new TextBox { Width = 50 };
             txtRut = new TextBox { Width = 80 };
             txtDV = new TextBox { Width = 20, MaxLength = 1 };

@@ -33,7 +33,7 @@ namespace Banco
         private void InitializeComponent()
         {
             Text = "Territorio";
-            ClientSize = new Size(800, 450);
+            ClientSize = new Size(830, 450);
             Control[] filtros = new Control[7];
             for (int i = 0; i < 3; i++)
             {
@@ -54,7 +54,7 @@ namespace Banco
             Controls.Add(lstComunas);
             dgvTerritorio = G_Principal.Grilla(this, 75, 370);
             dgvTerritorio.Left = 210;
-            dgvTerritorio.Width = 585;
+            dgvTerritorio.Width = 615;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -35,14 +36,25 @@ namespace Banco.Tests
         }
 
         [Fact]
-        public void VentanaPrincipal_ConectaConInternetRecordandoLosDatosYDesconecta()
+        public void VentanaPrincipal_ConectaConInternetRecordandoLosDatos_OfreceLasCuentasNuevasYDesconecta()
         {
+            string elegida = Datos.Cuenta("P").Nombre_Fantasia;
+            S_ConexionBD.Desconectar(); // as at the program's start
             G_Principal ventana = new G_Principal();
             ventana.Show();
             Conectar(ventana, Ayuda.Usuario, Ayuda.Contrasena, true);
             Assert.Equal(Ayuda.Usuario, S_NivelAcceso.Nombre_Usuario);
             Assert.Equal("localhost,1433\\SQLEXPRESS", new System.Data.SqlClient.SqlConnectionStringBuilder(S_ConexionBD.getConexion().ConnectionString).DataSource);
             Assert.Equal(new object[] { "localhost", Ayuda.BaseDatos, true }, new object[] { Settings.Default.server, Settings.Default.baseDatos, Settings.Default.Internet });
+            // An account added in a maintainer is offered when it closes; the bank and account chosen stay.
+            ComboBox banco = (ComboBox)Ayuda.Campo(ventana, "cmbBanco"), cuenta = (ComboBox)Ayuda.Campo(ventana, "cmbCuenta");
+            banco.SelectedItem = Datos.Banco;
+            cuenta.SelectedItem = elegida;
+            string nueva = Datos.Cuenta("Q").Nombre_Fantasia;
+            Ayuda.AlAbrir<G_Cuenta>(f => f.BeginInvoke(new Action(f.Close)));
+            Ayuda.Llamar(ventana, "Abrir", new G_Cuenta());
+            Assert.Contains(nueva, cuenta.Items.Cast<string>());
+            Assert.Equal(new[] { Datos.Banco, elegida }, new[] { banco.Text, cuenta.Text });
             ((Button)Ayuda.Campo(ventana, "btnDesconectar")).PerformClick();
             Assert.Null(S_NivelAcceso.Nombre_Usuario);
             Assert.Null(S_ConexionBD.getConexion());
