@@ -16,6 +16,9 @@ create function dbo.getdate() returns timestamp language sql stable
   as 'select localtimestamp';
 create function dbo.convert_varchar(anyelement) returns text language sql immutable
   as 'select $1::text';
+-- a bit as SQL Server converts it: 1 or 0
+create function dbo.convert_varchar(boolean) returns text language sql immutable
+  as 'select $1::integer::text';
 -- a date as the program shows it (13-12-2026 0:00:00), so that it can be searched as text
 create function dbo.convert_varchar(timestamp) returns text language sql immutable
   as $$select to_char($1, 'DD-MM-YYYY FMHH24:MI:SS')$$;
@@ -309,7 +312,7 @@ begin
       nullif(cartola, '')::integer, nulo)
     returning * into v_new;
     perform dbo.registrar('Movimiento', 'Agregar', null, dbo.texto(v_new));
-  elsif lower(opcion) = 'modificar' then
+  elsif lower(opcion) = 'modificar' then -- an edit that gives no factura keeps the stored one
     select * into v_old from dbo.movimiento m
     where m.numero_cuenta = v_cuenta and m.numero_documento = numero_documento
       and m.fecha_documento = fecha_documento;
@@ -320,7 +323,7 @@ begin
     update dbo.movimiento m set clasificacion = nullif(clasificacion, ''),
       tipo_documento = nullif(tipo_documento, ''), nominativo = nullif(nominativo, ''),
       rut_nominativo = rut_nominativo, dv_nominativo = nullif(dv_nominativo, ''),
-      monto = monto, abonocargo = abonocargo, factura = factura,
+      monto = monto, abonocargo = abonocargo, factura = coalesce(factura, m.factura),
       observacion = nullif(observacion, ''), cartola = nullif(cartola, '')::integer, nulo = nulo
     where m.numero_cuenta = v_cuenta and m.numero_documento = numero_documento
       and m.fecha_documento = fecha_documento

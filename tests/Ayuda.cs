@@ -156,7 +156,7 @@ namespace Banco.Tests
         }
 
         /// <summary>Enters a movement as the movement screen does, with option "agregar".</summary>
-        public static Obj_Movimiento Movimiento(Obj_Cuenta cuenta, string documento, int dias, int monto, bool abono, string cartola = "", bool nulo = false)
+        public static Obj_Movimiento Movimiento(Obj_Cuenta cuenta, string documento, int dias, int monto, bool abono, string cartola = "", bool nulo = false, string factura = "")
         {
             Obj_Movimiento m = new Obj_Movimiento();
             m.NumeroDocumento = documento;
@@ -167,7 +167,7 @@ namespace Banco.Tests
             m.RutNominativo = "12345678-5";
             m.Monto = monto.ToString();
             m.Abono = abono;
-            m.Factura = "";
+            m.Factura = factura;
             m.Observacion = "";
             m.Cartola = cartola;
             m.Nulo = nulo;

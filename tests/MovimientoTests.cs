@@ -19,7 +19,7 @@ namespace Banco.Tests
         [Fact]
         public void Movimiento_SeIngresaSeModificaYSeAnula_YSuNominativoQuedaEntreLosRecientes()
         {
-            Obj_Movimiento m = Datos.Movimiento(cuenta, "E1", -1, 1500, true);
+            Obj_Movimiento m = Datos.Movimiento(cuenta, "E1", -1, 1500, true, factura: "55");
             Assert.Equal(new[] { "1500", "Pagado E1", "12345678-5", "Cheque", "Abono", Datos.Clasificacion, "", "", "False" },
                 new BD_Movimiento().getDatos(cuenta.Numero_Cuenta, "E1", Fecha(-1)).Cast<string>());
             DataTable recientes = new BD_Movimiento().getNombresRutsNominativos();
@@ -28,9 +28,13 @@ namespace Banco.Tests
             m.Abono = false;
             m.Observacion = "anulado";
             m.Nulo = true;
+            m.Factura = ""; // the edit screen cannot load the invoice number: the stored one stays
             new BD_Movimiento().setMovimiento(m, cuenta, "modificar");
             Assert.Equal(new[] { "2000", "Cargo", "anulado", "True" },
                 new BD_Movimiento().getDatos(cuenta.Numero_Cuenta, "E1", Fecha(-1)).Cast<string>().Where((v, i) => i == 0 || i == 4 || i >= 7));
+            DataRow cambio = new BD_Util().getRegistro("Cuenta: " + cuenta.Numero_Cuenta + ", Documento: E1,").Select("[Acción Realizada] = 'Modificar'").Single();
+            Assert.All(new[] { cambio["Valor Original"], cambio["Valor Nuevo"] }, v => Assert.Contains("Factura: 55,", v.ToString()));
+            Assert.Equal(new object[] { "E1" }, new BD_Movimiento().getMovimientos("1", "Nulo", cuenta.Numero_Cuenta).Rows.Cast<DataRow>().Select(r => r["Número Documento"]));
         }
 
         [Fact]
