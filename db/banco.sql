@@ -22,20 +22,16 @@ create function dbo.convert_varchar(boolean) returns text language sql immutable
 -- a date as the program shows it (13-12-2026 0:00:00), so that it can be searched as text
 create function dbo.convert_varchar(timestamp) returns text language sql immutable
   as $$select to_char($1, 'DD-MM-YYYY FMHH24:MI:SS')$$;
+-- style 105, the only one the program asks for: dd-mm-yyyy
 create function dbo.convert_varchar(timestamp, integer) returns text language sql immutable
-  as $$select case $2 when 105 then to_char($1, 'DD-MM-YYYY') else $1::text end$$;
+  as $$select to_char($1, 'DD-MM-YYYY')$$;
 
 create operator dbo.+ (leftarg = text, rightarg = text, function = pg_catalog.textcat);
 
 -- bit compared with 1/0
 create function dbo.bit_igual(boolean, integer) returns boolean language sql immutable
   as 'select $1::integer = $2';
-create function dbo.bit_distinto(boolean, integer) returns boolean language sql immutable
-  as 'select $1::integer <> $2';
-create operator dbo.= (leftarg = boolean, rightarg = integer, function = dbo.bit_igual,
-  negator = operator(dbo.<>), restrict = eqsel, join = eqjoinsel);
-create operator dbo.<> (leftarg = boolean, rightarg = integer, function = dbo.bit_distinto,
-  negator = operator(dbo.=), restrict = neqsel, join = neqjoinsel);
+create operator dbo.= (leftarg = boolean, rightarg = integer, function = dbo.bit_igual);
 
 -- a date column searched with like (ilike), as text
 create function dbo.fecha_ilike(timestamp, text) returns boolean language sql immutable
@@ -356,9 +352,9 @@ begin
   perform dbo.registrar('Movimiento', 'Cambiar', dbo.texto(v_old), dbo.texto(v_new));
 end $$;
 
--- fecha comes as the program prints a date (13-12-2026 0:00:00), read day first
+-- fecha comes as the program prints a date (13-12-2026 0:00:00), read day first (DateStyle DMY)
 create procedure dbo.setcartola(cuenta varchar, documento varchar, fecha varchar, cartola varchar)
-language plpgsql set datestyle = 'ISO, DMY' as $$
+language plpgsql as $$
 #variable_conflict use_variable
 declare
   v_old dbo.movimiento;

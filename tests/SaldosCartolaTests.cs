@@ -73,9 +73,13 @@ namespace Banco.Tests
         [Fact]
         public void Ultimos20_LosUltimosIngresadosPrimeroSinLosAnulados()
         {
-            DataTable top = new BD_Movimiento().getTop20Movimientos(Saldos()).Tables[0];
-            Assert.Equal(new[] { "S4", "S3", "S2", "S1" }, top.Rows.Cast<DataRow>().Select(r => r["Número Documento"]));
-            Assert.True(new BD_Movimiento().getTop20Movimientos(null).Tables[0].Rows.Count <= 20);
+            Func<string, object[]> ultimos = c => new BD_Movimiento().getTop20Movimientos(c).Tables[0].Rows.Cast<DataRow>().Select(r => r["Número Documento"]).ToArray();
+            Assert.Equal(new[] { "S4", "S3", "S2", "S1" }, ultimos(Saldos()));
+            Obj_Cuenta muchas = Datos.Cuenta("U");
+            for (int i = 0; i <= 20; i++) Datos.Movimiento(muchas, "U" + i, -1, 1, true);
+            object[] recientes = Enumerable.Range(1, 20).Reverse().Select(i => "U" + i).ToArray();
+            Assert.Equal(recientes, ultimos(muchas.Nombre_Fantasia));
+            Assert.Equal(recientes, ultimos(null));
         }
 
         [Fact]
@@ -85,6 +89,8 @@ namespace Banco.Tests
             Datos.Movimiento(cuenta, "K1", -3, 1000, true);
             Datos.Movimiento(cuenta, "K2", -2, 400, false);
             Datos.Movimiento(cuenta, "K3", -1, 50, true);
+            // 70 more that cancel out, so that the cartola goes in a batch of more than 4000 characters
+            for (int i = 0; i < 70; i++) Datos.Movimiento(cuenta, "KL" + i, -4, 1, i % 2 == 0);
             Assert.Single(new BD_Movimiento().getMovimientosSinCartola(cuenta.Nombre_Fantasia, "K2").Tables[0].Rows);
             G_Cartola pantalla = new G_Cartola(cuenta.Nombre_Fantasia);
             pantalla.Show();
@@ -98,7 +104,7 @@ namespace Banco.Tests
             Assert.Equal(new[] { "7" }, new BD_Movimiento().getCartolas(cuenta.Nombre_Fantasia).ToArray());
             Assert.Equal("600", new BD_Movimiento().getSaldoCartola(cuenta.Nombre_Fantasia, "7"));
             Assert.Equal("600", new BD_Movimiento().getSaldoCartola(cuenta.Nombre_Fantasia, ""));
-            Assert.Equal(2, Filas(new BD_Movimiento().getDetalleSaldoCartola(cuenta.Nombre_Fantasia, "7")));
+            Assert.Equal(72, Filas(new BD_Movimiento().getDetalleSaldoCartola(cuenta.Nombre_Fantasia, "7")));
         }
     }
 }

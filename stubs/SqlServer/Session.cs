@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), not SQL Server: see Program.cs.
 using System.Buffers.Binary;
 using System.Data;
 using System.Globalization;
@@ -120,7 +121,6 @@ sealed class Session(TcpClient client)
     {
         string Field(int at, bool password = false)
         {
-            if (at + 4 > m.Length) return "";
             var b = m.AsSpan(U16(m, at), U16(m, at + 2) * 2).ToArray();
             if (password) // undo TDS's obfuscation: XOR 0xA5, then swap the nibbles
                 for (int i = 0; i < b.Length; i++) { int x = b[i] ^ 0xA5; b[i] = (byte)(x << 4 | x >> 4); }
@@ -227,44 +227,27 @@ sealed class Session(TcpClient client)
     static NpgsqlParameter Param(string name, byte[] m, ref int p)
     {
         int type = m[p++];
-        if (type is 0x26 or 0x68 or 0x6F) // INTN, BITN, DATETIMN: max length, then length + value
+        if (type is 0x26 or 0x68 or 0x6F) // INTN (4 bytes), BITN, DATETIMN: max length, then length + value
         {
             int len = m[++p];
             var v = m.AsSpan(++p, len);
             p += len;
-            var dbType = type == 0x68 ? NpgsqlDbType.Boolean : type == 0x6F ? NpgsqlDbType.Timestamp : len == 8 ? NpgsqlDbType.Bigint : NpgsqlDbType.Integer;
+            var dbType = type == 0x68 ? NpgsqlDbType.Boolean : type == 0x6F ? NpgsqlDbType.Timestamp : NpgsqlDbType.Integer;
             object value = len == 0 ? DBNull.Value
                 : type == 0x68 ? v[0] != 0
                 : type == 0x6F ? Epoch.AddDays(BinaryPrimitives.ReadInt32LittleEndian(v)).AddTicks(BinaryPrimitives.ReadUInt32LittleEndian(v[4..]) * 100000L / 3)
-                : len switch { 1 => v[0], 2 => BinaryPrimitives.ReadInt16LittleEndian(v), 4 => BinaryPrimitives.ReadInt32LittleEndian(v), _ => (object)BinaryPrimitives.ReadInt64LittleEndian(v) };
-            if (value is byte or short) value = Convert.ToInt32(value);
+                : BinaryPrimitives.ReadInt32LittleEndian(v);
             return new NpgsqlParameter(name, dbType) { Value = value };
         }
-        if (type is 0xE7 or 0xA7 or 0xEF or 0xAF) // NVARCHAR, VARCHAR, NCHAR, CHAR: max length, collation, value
+        if (type is 0xE7 or 0xA7 or 0x63) // NVARCHAR, VARCHAR (max length 2 bytes), NTEXT (4): collation, length, value
         {
-            int max = U16(m, p);
-            p += 7;
-            byte[] raw = null;
-            if (max == 0xFFFF) // PLP (max): total length, chunks, terminator
-            {
-                bool isNull = BitConverter.ToUInt64(m, p) == ulong.MaxValue;
-                p += 8;
-                if (!isNull)
-                {
-                    var ms = new MemoryStream();
-                    for (int chunk; (chunk = I32(m, p)) != 0; p += chunk) { p += 4; ms.Write(m, p, chunk); }
-                    p += 4;
-                    raw = ms.ToArray();
-                }
-            }
-            else
-            {
-                int len = U16(m, p);
-                p += 2;
-                if (len != 0xFFFF) { raw = m[p..(p + len)]; p += len; }
-            }
-            var enc = type is 0xE7 or 0xEF ? Ucs2 : Encoding.GetEncoding(1252);
-            return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = raw == null ? DBNull.Value : enc.GetString(raw) };
+            bool ntext = type == 0x63;
+            p += ntext ? 9 : 7;
+            int len = ntext ? I32(m, p) : U16(m, p);
+            p += ntext ? 4 : 2;
+            string value = null;
+            if (len != (ntext ? -1 : 0xFFFF)) { value = (type == 0xA7 ? Encoding.GetEncoding(1252) : Ucs2).GetString(m, p, len); p += len; }
+            return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = (object)value ?? DBNull.Value };
         }
         throw new NotSupportedException($"The SQL Server stand-in does not take parameters of TDS type 0x{type:X2}.");
     }
@@ -347,17 +330,17 @@ sealed class Session(TcpClient client)
         if (pg.FullState.HasFlag(ConnectionState.Broken)) throw new IOException("PostgreSQL connection lost");
     }
 
-    // COLMETADATA and ROWs: int2/int4/int8 -> INTN, boolean -> BITN, timestamp/date -> DATETIMN,
+    // COLMETADATA and ROWs: int4/int8 -> INTN, boolean -> BITN, timestamp -> DATETIMN,
     // everything else -> NVARCHAR(max) text. Returns the row count.
     static long Result(Tokens t, NpgsqlDataReader r, string statement)
     {
         int n = r.FieldCount;
-        var kind = new int[n]; // 2, 4, 8: INTN of that size; 1: BITN; 3: DATETIMN; 0: NVARCHAR
+        var kind = new int[n]; // 4, 8: INTN of that size; 1: BITN; 3: DATETIMN; 0: NVARCHAR
         t.B(0x81); t.U16(n);
         for (int i = 0; i < n; i++)
         {
             var ft = r.GetFieldType(i);
-            kind[i] = ft == typeof(short) ? 2 : ft == typeof(int) ? 4 : ft == typeof(long) ? 8 : ft == typeof(bool) ? 1 : ft == typeof(DateTime) || ft == typeof(DateOnly) ? 3 : 0;
+            kind[i] = ft == typeof(int) ? 4 : ft == typeof(long) ? 8 : ft == typeof(bool) ? 1 : ft == typeof(DateTime) ? 3 : 0;
             t.I32(0); t.U16(1); // user type; flags: nullable
             switch (kind[i])
             {
@@ -399,8 +382,7 @@ sealed class Session(TcpClient client)
                     default:
                         t.B(isNull ? 0 : kind[i]);
                         if (isNull) break;
-                        if (kind[i] == 2) t.U16(r.GetInt16(i));
-                        else if (kind[i] == 4) t.I32(r.GetInt32(i));
+                        if (kind[i] == 4) t.I32(r.GetInt32(i));
                         else t.I64(r.GetInt64(i));
                         break;
                 }

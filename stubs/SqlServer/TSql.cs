@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), not SQL Server: see Program.cs.
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -9,10 +10,10 @@ static class TSql
 {
     static readonly Regex Top = new(@"\G\s+top\s+(\d+)\b", RegexOptions.IgnoreCase);
     static readonly Regex ConvertVarchar = new(@"\G\s*\(\s*varchar\s*,", RegexOptions.IgnoreCase);
-    static readonly Regex Exec = new(@"^\s*exec(?:ute)?\s+([^\s(]+)\s*(.*?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+    static readonly Regex Exec = new(@"^\s*exec\s+([^\s(]+)\s*(.*?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
     static readonly Regex TableName = new(@"\btable_name\s*=\s*('(?:[^']|'')*')", RegexOptions.IgnoreCase);
 
-    // Index just past the quoted item ('...', "..." or [...]) that starts at i.
+    // Index just past the quoted item ('...' or [...]) that starts at i.
     static int SkipQuoted(string s, int i)
     {
         char close = s[i] == '[' ? ']' : s[i];
@@ -32,7 +33,7 @@ static class TSql
         int start = 0;
         for (int i = 0; i <= s.Length; i++)
         {
-            if (i < s.Length && s[i] is '\'' or '"' or '[') { i = SkipQuoted(s, i) - 1; continue; }
+            if (i < s.Length && s[i] is '\'' or '[') { i = SkipQuoted(s, i) - 1; continue; }
             if (i < s.Length && s[i] != ';') continue;
             if (s[start..i].Trim() is { Length: > 0 } stmt) list.Add(stmt);
             start = i + 1;
@@ -53,7 +54,7 @@ static class TSql
         for (int i = 0; i < s.Length;)
         {
             char c = s[i];
-            if (c is '\'' or '"' or '[')
+            if (c is '\'' or '[')
             {
                 int j = SkipQuoted(s, i);
                 string body = s[(i + 1)..Math.Max(i + 1, j - 1)];
