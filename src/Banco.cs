@@ -645,33 +645,27 @@ namespace Banco
             String valorizacion = "";
             try
             {
-                String numero_cuenta = "";
-                String numero_documento = "";
-                String fecha_documento = "";
-                // Each column becomes a quoted, comma-separated list. For example, two rows give
-                // '1','2', before the trailing comma is cut off below.
+                String filas = "";
+                // Each row becomes one condition on its account, document and date together, so
+                // that only the rows given are valued. For example, two rows give
+                // " or (...) or (...)", before the leading " or " is cut off below.
                 foreach (DataRow row in mov_cartolas.Rows)
                 {
-                    numero_cuenta += "'" + BD_Sql.Escapar(row[0].ToString()) + "',";
-                    numero_documento += "'" + BD_Sql.Escapar(row[1].ToString()) + "',";
-                    fecha_documento += "'" + BD_Sql.Escapar(row[2].ToString()) + "',";
+                    filas += " or (m.numero_cuenta='" + BD_Sql.Escapar(row[0].ToString()) + "' and m.numero_documento='" +
+                        BD_Sql.Escapar(row[1].ToString()) + "' and m.fecha_documento='" + BD_Sql.Escapar(row[2].ToString()) + "')";
                 }
-                // With no rows the string is empty and Substring(0, -1) throws. The catch then
+                // With no rows the string is empty and Substring(4) throws. The catch then
                 // swallows it, and the method returns an empty string.
-                numero_cuenta = numero_cuenta.Substring(0, numero_cuenta.Length - 1);
-                numero_documento = numero_documento.Substring(0, numero_documento.Length - 1);
-                fecha_documento = fecha_documento.Substring(0, fecha_documento.Length - 1);
+                filas = filas.Substring(4);
                 // This writes the exact query text to the console before it is executed.
                 System.Console.WriteLine("select  sum((case when m.abonocargo=1 then m.monto else 0 end) - " +
     "(case when m.abonocargo=0 then m.monto else 0 end)) as Saldo from movimiento m, cuenta c, razon_social r, banco b " +
     "where m.numero_cuenta=c.numero_cuenta and c.cod_banco=b.cod_banco and c.cod_razon=r.cod_razon " + "and m.nulo=0" +
-     " and m.numero_cuenta in (" + numero_cuenta + ") and m.numero_documento in (" + numero_documento +
-        ") and m.fecha_documento in (" + fecha_documento + ")");
+     " and (" + filas + ")");
                 valorizacion = new S_ConsultasGenericas().Consultas_1_Dimension("select  sum((case when m.abonocargo=1 then m.monto else 0 end) - " +
     "(case when m.abonocargo=0 then m.monto else 0 end)) as Saldo from movimiento m, cuenta c, razon_social r, banco b " +
     "where m.numero_cuenta=c.numero_cuenta and c.cod_banco=b.cod_banco and c.cod_razon=r.cod_razon " +"and m.nulo=0"+
-     " and m.numero_cuenta in (" + numero_cuenta + ") and m.numero_documento in (" + numero_documento + 
-        ") and m.fecha_documento in (" + fecha_documento + ")").ToArray().GetValue(0).ToString();
+     " and (" + filas + ")").ToArray().GetValue(0).ToString();
             }
             catch
             {}
@@ -770,12 +764,12 @@ namespace Banco
             filtro_valor1 = filtro_valor1.Replace("'", "''");
             filtro_valor2 = filtro_valor2.Replace("'", "''");
             filtro_valor3 = filtro_valor3.Replace("'", "''");
-            String sql = " select r.usuario as 'Usuario', r.nombre_completo as 'Nombre Completo', r.fecha as 'Fecha', r.seccion as 'Sección Afectada', r.accion as 'Acción Realizada', r.valor_antiguo as 'Valor Original', r.valor_nuevo as 'Valor Nuevo'  from registro r ";
+            String sql = " select r.usuario as 'Usuario', r.nombre_completo as 'Nombre Completo', r.fecha as 'Fecha', r.seccion as 'Sección Afectada', r.accion as 'Acción Realizada', r.valor_antiguo as 'Valor Original', r.valor_nuevo as 'Valor Nuevo'  from registro r where 1=1 ";
             
-            // Only the first filter opens the where clause, and the later ones are added with "
-            // and ".
+            // The where clause is always open, so each filter is added with " and ", whichever of
+            // them are left empty.
             if (!filtro_valor1.Equals(""))
-                filtro1 = " where " + getNombreFiltro(filtro1) + " like '%" + filtro_valor1 + "%' ";
+                filtro1 = " and " + getNombreFiltro(filtro1) + " like '%" + filtro_valor1 + "%' ";
             else
                 filtro1 = "";
             if (!filtro_valor2.Equals(""))

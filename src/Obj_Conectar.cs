@@ -36,9 +36,9 @@ namespace Banco {
             set {
                 if (value == null || value.Equals("")) throw new S_Excepcion("E", "El nombre o dirección IP del servidor no debe estar vacío");
                 // The instance name is always appended. With the Internet setting on, "srv"
-                // becomes "srv,1433\SQLEXPRESS"; otherwise it becomes "srv\SQLEXPRESS". Servidor
+                // becomes "srv\SQLEXPRESS,1433"; otherwise it becomes "srv\SQLEXPRESS". Servidor
                 // has no length limit.
-                if (Properties.Settings.Default.Internet) server = value.Replace("'", "''") + ",1433\\SQLEXPRESS";
+                if (Properties.Settings.Default.Internet) server = value.Replace("'", "''") + "\\SQLEXPRESS,1433";
                 else server = value.Replace("'", "''") + "\\SQLEXPRESS";
             }
         }

@@ -11,9 +11,11 @@ namespace Banco {
         private const int kSplashUpdateInterval_ms = 200;
         private const int kMinAmountOfSplashTime_ms = 2500;
 
-        private static SplashForm splash = null;
+        private static volatile SplashForm splash = null;
 
         public static void StartSplash() {
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("es-CL", false);
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("es-CL", false);
             splash = new SplashForm(kSplashUpdateInterval_ms);
             Application.Run((Form)splash);
         }
@@ -33,7 +35,8 @@ namespace Banco {
         [STAThread]
         static void Main() {
             // Both cultures are set before any form is created, so parsing and display follow
-            // es-CL. Passing false ignores the user's own regional overrides.
+            // es-CL; the splash thread sets its own in StartSplash. Passing false ignores the
+            // user's own regional overrides.
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("es-CL", false);
             Thread.CurrentThread.CurrentCulture = new CultureInfo("es-CL", false);
 
@@ -43,8 +46,10 @@ namespace Banco {
             try {
                 Thread splashThread = new Thread(new ThreadStart(StartSplash));
                 splashThread.Start();
-                // This gives the splash thread time to assign splash before it is polled.
+                // This gives the splash thread time to assign splash, and waits on while it has
+                // not, before it is polled.
                 Thread.Sleep(1250);
+                while (splash == null && splashThread.IsAlive) Thread.Sleep(50);
 
                 // The splash stays up for at least 2500 ms in total.
                 while (splash.GetUpMilliseconds() < kMinAmountOfSplashTime_ms) {

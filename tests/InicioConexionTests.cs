@@ -44,7 +44,7 @@ namespace Banco.Tests
             ventana.Show();
             Conectar(ventana, Ayuda.Usuario, Ayuda.Contrasena, true);
             Assert.Equal(Ayuda.Usuario, S_NivelAcceso.Nombre_Usuario);
-            Assert.Equal("localhost,1433\\SQLEXPRESS", new System.Data.SqlClient.SqlConnectionStringBuilder(S_ConexionBD.getConexion().ConnectionString).DataSource);
+            Assert.Equal("localhost\\SQLEXPRESS,1433", new System.Data.SqlClient.SqlConnectionStringBuilder(S_ConexionBD.getConexion().ConnectionString).DataSource);
             Assert.Equal(new object[] { "localhost", Ayuda.BaseDatos, true }, new object[] { Settings.Default.server, Settings.Default.baseDatos, Settings.Default.Internet });
             // An account added in a maintainer is offered when it closes; the bank and account chosen stay.
             ComboBox banco = (ComboBox)Ayuda.Campo(ventana, "cmbBanco"), cuenta = (ComboBox)Ayuda.Campo(ventana, "cmbCuenta");

@@ -40,6 +40,9 @@ namespace Banco.Tests
         {
             DataTable filas = new BD_Registro().buscarRegistros("Usuario", Ayuda.Usuario, "Valor Nuevo", "Cuenta R " + Ayuda.Id, "Sección Afectada", "Cuenta").Tables[0];
             Assert.Equal(1, filas.Rows.Count);
+            // The first filter left empty, the others still filter.
+            filas = new BD_Registro().buscarRegistros("Usuario", "", "Valor Nuevo", "Cuenta R " + Ayuda.Id, "Sección Afectada", "Cuenta").Tables[0];
+            Assert.Equal(1, filas.Rows.Count);
         }
 
         [Fact]
