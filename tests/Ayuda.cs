@@ -111,7 +111,7 @@ namespace Banco.Tests
 namespace Banco.Tests
 {
     /// <summary>
-    /// The rows the jobs' tests work on, made once a run through the maintainers' own calls: a
+    /// The rows the tests work on, made once a run through the maintainers' own calls: a
     /// bank, a company, an account for each group of tests and a classification.
     /// </summary>
     public static class Datos

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Banco.Tests
 {
-    /// <summary>Jobs 1 to 4: the start, connecting, the forced password change, the access levels.</summary>
+    /// <summary>The start, connecting, the forced password change, the access levels.</summary>
     public class InicioConexionTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Banco.Tests
 {
-    /// <summary>Jobs 5 to 8: banks, companies, accounts and classifications, and the entities' rules.</summary>
+    /// <summary>Banks, companies, accounts and classifications, and the entities' rules.</summary>
     public class MantenedoresTests
     {
         public MantenedoresTests()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Banco.Tests
 {
-    /// <summary>Jobs 9 to 11: entering, editing, voiding, changing the key and searching movements.</summary>
+    /// <summary>Entering, editing, voiding, changing the key and searching movements.</summary>
     public class MovimientoTests
     {
         private readonly Obj_Cuenta cuenta = Datos.Cuenta("V");

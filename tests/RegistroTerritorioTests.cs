@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Banco.Tests
 {
-    /// <summary>Jobs 14 and 15: the audit log of the other jobs' changes, and the territory.</summary>
+    /// <summary>The audit log of the other tests' changes, and the territory.</summary>
     public class RegistroTerritorioTests
     {
         public RegistroTerritorioTests()

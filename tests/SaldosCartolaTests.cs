@@ -7,7 +7,7 @@ using Xunit;
 namespace Banco.Tests
 {
     /// <summary>
-    /// Jobs 12 and 13: the balances of an account, and of all, with their detail and the last 20
+    /// The balances of an account, and of all, with their detail and the last 20
     /// movements; the reconciliation of movements with a cartola.
     /// </summary>
     public class SaldosCartolaTests
