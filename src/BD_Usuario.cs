@@ -31,10 +31,6 @@ namespace Banco
                 System.Console.WriteLine(e.Message);
                 throw new S_Excepcion("E", "No se puede actualizar/eliminar el nombre de usuario");
             }
-            finally
-            {
-
-            }
         }
 
 
@@ -52,7 +48,7 @@ namespace Banco
                 System.Data.SqlClient.SqlCommand sql = new System.Data.SqlClient.SqlCommand(" update usuario set version=@version where nombre_usuario=@nombre_usuario", con);
                 sql.Parameters.AddWithValue("@version", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
                 // A null user name becomes an empty string.
-                sql.Parameters.AddWithValue("@nombre_usuario", (object)S_NivelAcceso.Nombre_Usuario ?? string.Empty);
+                sql.Parameters.AddWithValue("@nombre_usuario", S_NivelAcceso.Nombre_Usuario ?? string.Empty);
                 sql.ExecuteNonQuery();
             }
             catch {}

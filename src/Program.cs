@@ -17,7 +17,7 @@ namespace Banco {
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("es-CL", false);
             Thread.CurrentThread.CurrentCulture = new CultureInfo("es-CL", false);
             splash = new SplashForm(kSplashUpdateInterval_ms);
-            Application.Run((Form)splash);
+            Application.Run(splash);
         }
 
         public static void CloseSplash() {

@@ -125,7 +125,7 @@ namespace Banco
 			{
 				con = conexion ?? S_ConexionBD.getConexion();
 				var da = new SqlDataAdapter(consulta, con);
-				da.Fill(buscar, tabla.ToString());
+				da.Fill(buscar, tabla);
 			}
 			catch (SqlException err)
 			{
