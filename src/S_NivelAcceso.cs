@@ -1,5 +1,4 @@
 using System;
-using Banco;
 
 namespace Banco
 {
@@ -23,16 +22,14 @@ namespace Banco
 				{
 					return false;
 				}
-				var consulta = new S_ConsultasGenericas();
-				string var = "";
 				// Quotes are doubled to keep the name inside the SQL literal. When no row matches,
 				// the isnull fallback is neither 'true' nor 'false', so the flag stays false.
-				var = consulta.Consultas_1_Dimension("select isnull((select case when administrador=1 then 'true' else 'false' end from usuario where nombre_usuario='" + nombre_usuario.Replace("'", "''") + "'),0)").ToArray().GetValue(0).ToString();
-				if (var.Equals("true"))
+				string respuesta = new S_ConsultasGenericas().Consultas_1_Dimension("select isnull((select case when administrador=1 then 'true' else 'false' end from usuario where nombre_usuario='" + nombre_usuario.Replace("'", "''") + "'),0)").ToArray().GetValue(0).ToString();
+				if (respuesta.Equals("true"))
 				{
 					administrador = true;
 				}
-				else if (var.Equals("false"))
+				else if (respuesta.Equals("false"))
 				{
 					administrador = false;
 				}
@@ -52,13 +49,12 @@ namespace Banco
 				{
 					return false;
 				}
-				var var = "";
-				var = new S_ConsultasGenericas().Consultas_1_Dimension("select isnull((select case when nombre_usuario is not null then 'true' else 'false' end from usuario where nombre_usuario='" + nombre_usuario.Replace("'", "''") + "'),0)").ToArray().GetValue(0).ToString();
-				if (var.Equals("true"))
+				string respuesta = new S_ConsultasGenericas().Consultas_1_Dimension("select isnull((select case when nombre_usuario is not null then 'true' else 'false' end from usuario where nombre_usuario='" + nombre_usuario.Replace("'", "''") + "'),0)").ToArray().GetValue(0).ToString();
+				if (respuesta.Equals("true"))
 				{
 					usuario = true;
 				}
-				else if (var.Equals("false"))
+				else if (respuesta.Equals("false"))
 				{
 					usuario = false;
 				}
@@ -78,14 +74,13 @@ namespace Banco
 				{
 					return false;
 				}
-				var var = "";
 				// True only for non-administrators, so an administrator never counts as jefe.
-				var = new S_ConsultasGenericas().Consultas_1_Dimension("select isnull((select case when administrador=0 and jefe=1 then 'true' else 'false' end from usuario where nombre_usuario='" + nombre_usuario.Replace("'", "''") + "'),0)").ToArray().GetValue(0).ToString();
-				if (var.Equals("true"))
+				string respuesta = new S_ConsultasGenericas().Consultas_1_Dimension("select isnull((select case when administrador=0 and jefe=1 then 'true' else 'false' end from usuario where nombre_usuario='" + nombre_usuario.Replace("'", "''") + "'),0)").ToArray().GetValue(0).ToString();
+				if (respuesta.Equals("true"))
 				{
 					jefe = true;
 				}
-				else if (var.Equals("false"))
+				else if (respuesta.Equals("false"))
 				{
 					jefe = false;
 				}
