@@ -781,8 +781,7 @@ namespace Banco
             else
                 filtro3 = "";
             sql += filtro1 + filtro2 + filtro3 + " order by r.fecha desc";
-            String tablas = "registro";
-            return new S_ConsultasGenericas().Consultas_2_Dimensiones_DS(sql, tablas);
+            return new S_ConsultasGenericas().Consultas_2_Dimensiones_DS(sql, "registro");
         }
     }
 

@@ -55,10 +55,6 @@ namespace Banco
 					}
 				}
 			}
-			else if (ConexionSQL == null)
-			{
-				ConexionSQL = null;
-			}
 			return ConexionSQL;
 		}
 		public static void Desconectar()
